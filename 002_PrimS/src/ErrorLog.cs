@@ -86,9 +86,17 @@ namespace PrimS
 			return ErrorContinue(errorType, false);
 		}
 
+		/// <summary>
+		/// Writes the error to the trace listeners without a dialog, named like ErrorContinue(Exception).
+		/// </summary>
 		public static void ErrorLogSilent(Exception ex)
 		{
-
+			var st = new StackTrace();
+			string procName = st.GetFrame(1).GetMethod().Name;
+			string procedure = st.GetFrame(1).GetMethod().ReflectedType.FullName;
+			string application = procedure.Substring(0, procedure.IndexOf("."));
+			string callingObject = procedure.Substring(procedure.IndexOf(".") + 1, procedure.Length - (procedure.IndexOf(".") + 1));
+			ExtraLogEntry(application, callingObject, procName, ex.Message);
 		}
 
 		/// <summary>
@@ -173,11 +181,13 @@ namespace PrimS
 
 		public static bool ExtraLogEntry(string logDescription)
 		{
+			Trace.WriteLine(logDescription);
 			return true;
 		}
 
 		public static bool ExtraLogEntry(string callingApplication, string callingObject, string callingProc, string logDescription)
 		{
+			Trace.WriteLine(string.Format("{0}.{1}.{2}: {3}", callingApplication, callingObject, callingProc, logDescription));
 			return true;
 		}
 
