@@ -88,6 +88,32 @@ namespace PrimS.Tests
             Assert.Equal(new[] { "Yes", "No" }, no.Buttons);
         }
 
+        public class NoDisplay : MarshalByRefObject
+        {
+            public bool ErrorContinue()
+            {
+                return ErrorLog.ErrorContinue(ErrorLog.ConvEx(Thrown("broken"), "App", "Object", "Proc"), true);
+            }
+        }
+
+        [Fact]
+        public void ErrorContinueDoesNotContinueWhenTheDialogCannotShow()
+        {
+            // A new application domain starts Windows Forms afresh, on a display that isn't there.
+            string display = Environment.GetEnvironmentVariable("DISPLAY");
+            Environment.SetEnvironmentVariable("DISPLAY", ":12345");
+            try
+            {
+                AppDomain domain = AppDomain.CreateDomain("NoDisplay", null, AppDomain.CurrentDomain.SetupInformation);
+                var noDisplay = (NoDisplay)domain.CreateInstanceAndUnwrap(typeof(NoDisplay).Assembly.FullName, typeof(NoDisplay).FullName);
+                Assert.False(noDisplay.ErrorContinue());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DISPLAY", display);
+            }
+        }
+
         [Fact]
         public void ErrorContinueWithoutAFlagShowsOkOnly()
         {

@@ -93,17 +93,22 @@ namespace PrimS.CamMo
             }
         }
 
+        RegistryKey configurationKey;
+
         RegistryKey ConfigurationKey
         {
             get
             {
-                // Every read of this property opens the key again, writable. CreateSubKey creates
-                // any missing level, so Load also works on first run.
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-                key = key.CreateSubKey("PrimS Ltd");
-                key = key.CreateSubKey("CamMo");
+                // The key is opened once for this instance, writable, and the keys above it are
+                // closed. CreateSubKey creates any missing level, so Load also works on first run.
+                if (configurationKey == null)
+                {
+                    using (RegistryKey software = Registry.CurrentUser.OpenSubKey("SOFTWARE", true))
+                    using (RegistryKey company = software.CreateSubKey("PrimS Ltd"))
+                        configurationKey = company.CreateSubKey("CamMo");
+                }
 
-                return key;
+                return configurationKey;
             }
         }
 

@@ -166,9 +166,10 @@ namespace PrimS
 					{
 						MessageBox.Show(string.Format("Error in pErr{0}{1}", Environment.NewLine, ex.Message));
 					}
-					// If building or showing the dialog failed, the caller is told to continue.
-					// The inner message appears only for one fixed account name.
-					return true;
+					// If building or showing the dialog failed, the user allowed nothing, so the
+					// caller is told not to continue. The inner message appears only for one fixed
+					// account name.
+					return false;
 				}
 				catch
 				{
