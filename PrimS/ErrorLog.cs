@@ -59,12 +59,12 @@ namespace PrimS
 			// Frame 1 is the method that called this overload, so it must be called directly from
 			// the failing code; a helper in between would be reported instead.
 			string procName = st.GetFrame(1).GetMethod().Name;
-			string procedure = st.GetFrame(1).GetMethod().ReflectedType.FullName;
+			string typeName = st.GetFrame(1).GetMethod().ReflectedType.FullName;
 			// Splits the caller's full type name at the first dot, e.g. "PrimS.Forms.Main" gives
 			// application "PrimS" and object "Forms.Main". The type must sit in a namespace, or
 			// IndexOf returns -1 and Substring throws.
-			string application = procedure.Substring(0, procedure.IndexOf("."));
-			string callingObject = procedure.Substring(procedure.IndexOf(".") + 1, procedure.Length - (procedure.IndexOf(".") + 1));
+			string application = typeName.Substring(0, typeName.IndexOf("."));
+			string callingObject = typeName.Substring(typeName.IndexOf(".") + 1, typeName.Length - (typeName.IndexOf(".") + 1));
 			return ErrorContinue(ConvEx(ex, application, callingObject, procName));
 		}
 
@@ -72,9 +72,9 @@ namespace PrimS
 		{
 			var st = new StackTrace();
 			string procName = st.GetFrame(1).GetMethod().Name;
-			string procedure = st.GetFrame(1).GetMethod().ReflectedType.FullName;
-			string application = procedure.Substring(0, procedure.IndexOf("."));
-			string callingObject = procedure.Substring(procedure.IndexOf(".") + 1, procedure.Length - (procedure.IndexOf(".") + 1));
+			string typeName = st.GetFrame(1).GetMethod().ReflectedType.FullName;
+			string application = typeName.Substring(0, typeName.IndexOf("."));
+			string callingObject = typeName.Substring(typeName.IndexOf(".") + 1, typeName.Length - (typeName.IndexOf(".") + 1));
 			return ErrorContinue(ConvEx(ex, application, callingObject, procName), allowContinue);
 		}
 
@@ -93,9 +93,9 @@ namespace PrimS
 		{
 			var st = new StackTrace();
 			string procName = st.GetFrame(1).GetMethod().Name;
-			string procedure = st.GetFrame(1).GetMethod().ReflectedType.FullName;
-			string application = procedure.Substring(0, procedure.IndexOf("."));
-			string callingObject = procedure.Substring(procedure.IndexOf(".") + 1, procedure.Length - (procedure.IndexOf(".") + 1));
+			string typeName = st.GetFrame(1).GetMethod().ReflectedType.FullName;
+			string application = typeName.Substring(0, typeName.IndexOf("."));
+			string callingObject = typeName.Substring(typeName.IndexOf(".") + 1, typeName.Length - (typeName.IndexOf(".") + 1));
 			ExtraLogEntry(application, callingObject, procName, ex.Message);
 		}
 
@@ -104,7 +104,7 @@ namespace PrimS
 		/// </summary>
 		public static bool ErrorContinue(ErrorType errorType, bool allowContinue)
 		{
-			string retVal;
+			string message;
 
 			// Breaks only when continuing is allowed and a debugger is attached, and before the
 			// dialog is shown.
@@ -118,17 +118,17 @@ namespace PrimS
 				//' Create the desciption
 				
 
-				retVal = string.Format("Error occurred in {0}{1}{2}",
+				message = string.Format("Error occurred in {0}{1}{2}",
 					errorType.Procedure, Environment.NewLine, Environment.NewLine);
 				// ConvEx always sets Number to 0, so the "number:" prefix appears only for records
 				// built by hand.
 				if (errorType.Number == 0)
 				{
-					retVal = string.Format("{0}{1}", retVal, errorType.Description);
+					message = string.Format("{0}{1}", message, errorType.Description);
 				}
 				else
 				{
-					retVal = string.Format("{0}{1}:{2}", retVal, errorType.Number, errorType.Description);
+					message = string.Format("{0}{1}:{2}", message, errorType.Number, errorType.Description);
 				}
 
 
@@ -138,11 +138,11 @@ namespace PrimS
 				//' called from the framework
 				if (allowContinue)
 				{
-					retVal = string.Format("{0}{1}{2}Do you want to attempt to continue?", retVal,
+					message = string.Format("{0}{1}{2}Do you want to attempt to continue?", message,
 						Environment.NewLine, Environment.NewLine);
 
 					// The default button is No, so pressing Enter declines to continue.
-					if (MessageBox.Show(retVal, string.Format("Error in {0}", errorType.CallingObject),
+					if (MessageBox.Show(message, string.Format("Error in {0}", errorType.CallingObject),
 						MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) ==
 						DialogResult.Yes)
 					{
@@ -152,7 +152,7 @@ namespace PrimS
 				}
 
 
-				MessageBox.Show(retVal, string.Format("Error in {0}", errorType.CallingObject),
+				MessageBox.Show(message, string.Format("Error in {0}", errorType.CallingObject),
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}
@@ -194,15 +194,15 @@ namespace PrimS
 
 		#endregion
 
-		private static string getUser = "";
+		private static string userName = "";
 		private static string GetUser()
 		{
 			// The identity name is looked up once and then cached for later calls.
-			if (getUser == "")
+			if (userName == "")
 			{
-				getUser = WindowsIdentity.GetCurrent().Name;
+				userName = WindowsIdentity.GetCurrent().Name;
 			}
-			return getUser;
+			return userName;
 		}
 		
 		
